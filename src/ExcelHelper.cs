@@ -295,7 +295,8 @@ namespace torrorel
                                      Microsoft.Office.Interop.Excel.XlSaveAsAccessMode.xlNoChange,//預防錯誤
                                      miss, miss, miss);
                     //釋放記憶體
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(excelRange);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(excelRange))
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(excelRange);
                     excelRange = null;
                     MessageBox.Show("数据已经成功导出到：" + fileDialog.FileName.ToString()
                                   , "导出完成", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
