@@ -39,20 +39,16 @@ namespace Microsoft.Office.Interop.Excel
 
     public class Workbooks
     {
-        readonly List<Workbook> books = new List<Workbook>();
         internal Workbook Active { get; private set; }
 
         /// <summary>A new workbook with one sheet "Sheet1", made the active one.</summary>
         public Workbook Add(object Template)
         {
-            Active = new Workbook();
-            books.Add(Active);
-            return Active;
+            return Active = new Workbook();
         }
 
         public void Close()
         {
-            books.Clear();
             Active = null;
         }
     }
