@@ -165,7 +165,7 @@ namespace torrorel
                     for (int j = 0; j < colCount; j++)
                     {
                         //创建Excel列值
-                        excelApp.Cells[rowIndex, colIndex] = dt.Rows[i].Cells[j].Value.ToString();
+                        excelApp.Cells[rowIndex, colIndex] = Convert.ToString(dt.Rows[i].Cells[j].Value);
                         colIndex++;
                     }
                     rowIndex++;
@@ -225,83 +225,91 @@ namespace torrorel
                     //宣告Excel
                     excelApp = new Microsoft.Office.Interop.Excel.ApplicationClass();
                     excelApp.Visible = false;
+                    // No prompt may wait in the hidden instance, on SaveAs or on Quit.
+                    excelApp.DisplayAlerts = false;
                     //解決轉入Excel後日期格式有誤的問題
                     System.Globalization.CultureInfo previousCI =
                      System.Threading.Thread.CurrentThread.CurrentCulture;
                     // en-US is set before the workbook is built so date text is read in that
-                    // culture. It is put back only on the success path after saving, so an
-                    // exception leaves the thread in en-US.
+                    // culture. It is put back after saving, or after an exception.
                     System.Threading.Thread.CurrentThread.CurrentCulture
                                 = new System.Globalization.CultureInfo("en-US");
-                    //建立活頁簿
-                    excelBook = excelApp.Workbooks.Add(miss);
-                    //增加工作表
-                    excelSheet = (Microsoft.Office.Interop.Excel.Worksheet)excelBook.Worksheets.Add(miss, miss, miss, miss);
-                    // A new sheet is added to the default workbook, and this is the sheet saved
-                    // with SaveAs.
-                    excelSheet.Name = "Sheet";
-                    //增加工作表內容
-                    for (int i = 0; i < dgv.ColumnCount; i++)
+                    try
                     {
-                        excelSheet.Cells[1, i + 1] = dgv.Columns[i].HeaderText.ToString();
-                    }
-                    // This range is replaced inside the loop. Only the last batch range is
-                    // released after saving.
-                    excelRange = (Microsoft.Office.Interop.Excel.Range)excelSheet.get_Range("A2", miss);
-
-                    //轉出Excel檔案採傳陣列方式，則會快許多
-                    //宣告大小，從第二行開始，因為第一行為Header
-                    //所以總行數要再加1
-                    int totalCount = dgv.RowCount;
-                    int rowRead = 0;
-                    int i1 = 0;
-                    int page = 1000;
-                    int colCounts = dgv.ColumnCount;
-                    // The buffer is reused for every batch and written in one Value2 call per
-                    // batch, far fewer COM calls than one per cell. Only the first i1 rows match
-                    // the target range size.
-                    object[,] objData = new object[page, colCounts];
-                    i1 = page;
-                    while (rowRead < totalCount)
-                    {
-                        // The last batch is usually short. With 2,500 rows and pages of 1000, the
-                        // batches are 1000, 1000 and 500, written to rows 2–1001, 1002–2001 and
-                        // 2002–2501.
-                        if (totalCount - rowRead < page)
-                            i1 = totalCount - rowRead;
-
-                        for (int i = 0; i < i1; i++)
+                        //建立活頁簿
+                        excelBook = excelApp.Workbooks.Add(miss);
+                        //增加工作表
+                        excelSheet = (Microsoft.Office.Interop.Excel.Worksheet)excelBook.Worksheets.Add(miss, miss, miss, miss);
+                        // A new sheet is added to the default workbook, and this is the sheet saved
+                        // with SaveAs.
+                        excelSheet.Name = "Sheet";
+                        //增加工作表內容
+                        for (int i = 0; i < dgv.ColumnCount; i++)
                         {
-                            for (int j = 0; j < colCounts; j++)
-                            {
-                                // The leading apostrophe makes Excel store each value as text, so
-                                // strings that look like numbers or dates keep their exact form. A
-                                // null cell Value throws here.
-                                objData[i, j] = "'" + dgv[j, i + rowRead].Value.ToString();
-                            }
-                            System.Windows.Forms.Application.DoEvents();
+                            excelSheet.Cells[1, i + 1] = dgv.Columns[i].HeaderText.ToString();
                         }
-                        //填充數組中的東西直到Excel檔案裏,A2是，從Excel的第2行開始
-                        excelRange = excelSheet.get_Range(excelSheet.Cells[rowRead + 2, 1],
-                                excelSheet.Cells[rowRead + i1 + 1, colCounts]);
-                        excelRange.Value2 = objData;
-                        rowRead = rowRead + i1;
+                        // This range is replaced inside the loop. Only the last batch range is
+                        // released after saving.
+                        excelRange = (Microsoft.Office.Interop.Excel.Range)excelSheet.get_Range("A2", miss);
+
+                        //轉出Excel檔案採傳陣列方式，則會快許多
+                        //宣告大小，從第二行開始，因為第一行為Header
+                        //所以總行數要再加1
+                        int totalCount = dgv.RowCount;
+                        int rowRead = 0;
+                        int i1 = 0;
+                        int page = 1000;
+                        int colCounts = dgv.ColumnCount;
+                        // The buffer is reused for every batch and written in one Value2 call per
+                        // batch, far fewer COM calls than one per cell. Only the first i1 rows match
+                        // the target range size.
+                        object[,] objData = new object[page, colCounts];
+                        i1 = page;
+                        while (rowRead < totalCount)
+                        {
+                            // The last batch is usually short. With 2,500 rows and pages of 1000, the
+                            // batches are 1000, 1000 and 500, written to rows 2–1001, 1002–2001 and
+                            // 2002–2501.
+                            if (totalCount - rowRead < page)
+                                i1 = totalCount - rowRead;
+
+                            for (int i = 0; i < i1; i++)
+                            {
+                                for (int j = 0; j < colCounts; j++)
+                                {
+                                    // The leading apostrophe makes Excel store each value as text, so
+                                    // strings that look like numbers or dates keep their exact form. A
+                                    // null cell Value, as in the new row, gives an empty cell.
+                                    objData[i, j] = "'" + Convert.ToString(dgv[j, i + rowRead].Value);
+                                }
+                                System.Windows.Forms.Application.DoEvents();
+                            }
+                            //填充數組中的東西直到Excel檔案裏,A2是，從Excel的第2行開始
+                            excelRange = excelSheet.get_Range(excelSheet.Cells[rowRead + 2, 1],
+                                    excelSheet.Cells[rowRead + i1 + 1, colCounts]);
+                            excelRange.Value2 = objData;
+                            rowRead = rowRead + i1;
+                        }
+
+                        //存檔.xls
+                        excelSheet.SaveAs(fileNameString,
+
+                                         miss, miss, miss, miss, miss,
+                                         Microsoft.Office.Interop.Excel.XlSaveAsAccessMode.xlNoChange,//預防錯誤
+                                         miss, miss, miss);
+                        //釋放記憶體
+                        if (System.Runtime.InteropServices.Marshal.IsComObject(excelRange))
+                            System.Runtime.InteropServices.Marshal.ReleaseComObject(excelRange);
+                        excelRange = null;
+                        MessageBox.Show("数据已经成功导出到：" + fileDialog.FileName.ToString()
+                                      , "导出完成", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     }
-
-                    //存檔.xls
-                    excelSheet.SaveAs(fileNameString,
-
-                                     miss, miss, miss, miss, miss,
-                                     Microsoft.Office.Interop.Excel.XlSaveAsAccessMode.xlNoChange,//預防錯誤
-                                     miss, miss, miss);
-                    //釋放記憶體
-                    if (System.Runtime.InteropServices.Marshal.IsComObject(excelRange))
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(excelRange);
-                    excelRange = null;
-                    MessageBox.Show("数据已经成功导出到：" + fileDialog.FileName.ToString()
-                                  , "导出完成", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-                    System.Threading.Thread.CurrentThread.CurrentCulture = previousCI;
-                    GC.Collect();//垃圾收集
+                    finally
+                    {
+                        excelApp.Quit();
+                        System.Threading.Thread.CurrentThread.CurrentCulture = previousCI;
+                        GC.Collect();//垃圾收集
+                    }
                 }
             }
         }

@@ -130,10 +130,13 @@ namespace torrorel.Tests
         public void ExportGridWritesHeaderTextAndHiddenColumns()
         {
             string path = Path.Combine(dir, "grid.xls");
-            ExcelHelper.Export(Grid(2), path);
+            DataGridView grid = Grid(2);
+            grid.Rows[1].Cells["secret"].Value = null;
+            grid.AllowUserToAddRows = true;
+            ExcelHelper.Export(grid, path);
 
             ISheet sheet = Read(path);
-            Assert.Equal(new[] { "编号,内部,名称", "1,x1,物品1", "2,x2,物品2" }, Enumerable.Range(0, 3).Select(r => Row(sheet, r)));
+            Assert.Equal(new[] { "编号,内部,名称", "1,x1,物品1", "2,,物品2" }, Enumerable.Range(0, 3).Select(r => Row(sheet, r)));
         }
 
         [Fact]
@@ -141,14 +144,24 @@ namespace torrorel.Tests
         {
             string path = Path.Combine(dir, "grid2.xls");
             DataGridView grid = Grid(2);
+            grid.Rows[1].Cells["name"].Value = null;
+            grid.AllowUserToAddRows = true;
             Answering(path, () => ExcelHelper.ToExcel2(grid));
 
             ISheet sheet = Read(path);
             Assert.Equal(2, grid.Columns.Count);
             Assert.Equal("Sheet", sheet.SheetName);
-            Assert.Equal(new[] { "编号,名称", "001,物品1", "002,物品2" }, Enumerable.Range(0, 3).Select(r => Row(sheet, r)));
+            Assert.Equal(new[] { "编号,名称", "001,物品1", "002," }, Enumerable.Range(0, 3).Select(r => Row(sheet, r)));
             Assert.Equal(CellType.String, sheet.GetRow(1).GetCell(0).CellType);
             Assert.Equal(new[] { "导出完成" }, captions);
+        }
+
+        [Fact]
+        public void ToExcel2PutsTheCultureBackWhenSavingFails()
+        {
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("zh-CN");
+            Assert.Throws<DirectoryNotFoundException>(() => Answering(Path.Combine(dir, "missing", "grid.xls"), () => ExcelHelper.ToExcel2(Grid(1))));
+            Assert.Equal("zh-CN", System.Threading.Thread.CurrentThread.CurrentCulture.Name);
         }
 
         [Fact]
