@@ -129,16 +129,16 @@ namespace torrorel
         /// Same layout as the DataTable overload, but uses column HeaderText and cell values.
         /// Hidden columns are included.
         /// </summary>
-        public static void Export(DataGridView dt, string filePath)
+        public static void Export(DataGridView dgv, string filePath)
         {
-            if (dt == null)
+            if (dgv == null)
             {
                 throw new Exception("数据表中无数据");
             }
             int rowIndex = 1;
             int colIndex = 1;
-            int colCount = dt.Columns.Count;
-            int rowCount = dt.Rows.Count;
+            int colCount = dgv.Columns.Count;
+            int rowCount = dgv.Rows.Count;
             Excel.Application excelApp = new Excel.ApplicationClass();
             Excel.Workbook excelBook = excelApp.Workbooks.Add(true);
 
@@ -148,7 +148,7 @@ namespace torrorel
                 for (int i = 0; i < colCount; i++)
                 {
                     //创建Excel列名
-                    excelApp.Cells[rowIndex, colIndex] = dt.Columns[i].HeaderText;
+                    excelApp.Cells[rowIndex, colIndex] = dgv.Columns[i].HeaderText;
                     colIndex++;
                 }
                 //给Excel第1行加粗
@@ -165,7 +165,7 @@ namespace torrorel
                     for (int j = 0; j < colCount; j++)
                     {
                         //创建Excel列值
-                        excelApp.Cells[rowIndex, colIndex] = Convert.ToString(dt.Rows[i].Cells[j].Value);
+                        excelApp.Cells[rowIndex, colIndex] = Convert.ToString(dgv.Rows[i].Cells[j].Value);
                         colIndex++;
                     }
                     rowIndex++;
@@ -189,21 +189,20 @@ namespace torrorel
 
         }
 
-        public static void ToExcel2(System.Windows.Forms.DataGridView gridView1)
+        public static void ToExcel2(System.Windows.Forms.DataGridView dgv)
         {
             
              // Hidden columns are removed from the caller's grid itself, not from a copy, so they
              // are gone from the screen after export. The index steps back after each removal
              // because the next column shifts into slot j.
-             for (int j = 0; j < gridView1.Columns.Count; j++)
+             for (int j = 0; j < dgv.Columns.Count; j++)
             {
-                if (!gridView1.Columns[j].Visible)
+                if (!dgv.Columns[j].Visible)
                 {
-                    gridView1.Columns.Remove(gridView1.Columns[j].Name);
+                    dgv.Columns.Remove(dgv.Columns[j].Name);
                     j--;
                 }
             }
-            DataGridView dgv = gridView1;
             SaveFileDialog fileDialog;
             fileDialog = new SaveFileDialog();
             fileDialog.Filter = "Execl files (*.xls)|*.xls";
