@@ -256,23 +256,23 @@ namespace torrorel
                         //所以總行數要再加1
                         int totalCount = dgv.RowCount;
                         int rowRead = 0;
-                        int i1 = 0;
+                        int batchRows = 0;
                         int page = 1000;
                         int colCounts = dgv.ColumnCount;
                         // The buffer is reused for every batch and written in one Value2 call per
-                        // batch, far fewer COM calls than one per cell. Only the first i1 rows match
-                        // the target range size.
+                        // batch, far fewer COM calls than one per cell. Only the first batchRows
+                        // rows match the target range size.
                         object[,] objData = new object[page, colCounts];
-                        i1 = page;
+                        batchRows = page;
                         while (rowRead < totalCount)
                         {
                             // The last batch is usually short. With 2,500 rows and pages of 1000, the
                             // batches are 1000, 1000 and 500, written to rows 2–1001, 1002–2001 and
                             // 2002–2501.
                             if (totalCount - rowRead < page)
-                                i1 = totalCount - rowRead;
+                                batchRows = totalCount - rowRead;
 
-                            for (int i = 0; i < i1; i++)
+                            for (int i = 0; i < batchRows; i++)
                             {
                                 for (int j = 0; j < colCounts; j++)
                                 {
@@ -285,9 +285,9 @@ namespace torrorel
                             }
                             //填充數組中的東西直到Excel檔案裏,A2是，從Excel的第2行開始
                             excelRange = excelSheet.get_Range(excelSheet.Cells[rowRead + 2, 1],
-                                    excelSheet.Cells[rowRead + i1 + 1, colCounts]);
+                                    excelSheet.Cells[rowRead + batchRows + 1, colCounts]);
                             excelRange.Value2 = objData;
-                            rowRead = rowRead + i1;
+                            rowRead = rowRead + batchRows;
                         }
 
                         //存檔.xls
