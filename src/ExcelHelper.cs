@@ -245,11 +245,11 @@ namespace torrorel
                         //增加工作表內容
                         for (int i = 0; i < dgv.ColumnCount; i++)
                         {
-                            excelSheet.Cells[1, i + 1] = dgv.Columns[i].HeaderText.ToString();
+                            excelSheet.Cells[1, i + 1] = dgv.Columns[i].HeaderText;
                         }
                         // This range is replaced inside the loop. Only the last batch range is
                         // released after saving.
-                        excelRange = (Microsoft.Office.Interop.Excel.Range)excelSheet.get_Range("A2", miss);
+                        excelRange = excelSheet.get_Range("A2", miss);
 
                         //轉出Excel檔案採傳陣列方式，則會快許多
                         //宣告大小，從第二行開始，因為第一行為Header
@@ -300,7 +300,7 @@ namespace torrorel
                         if (System.Runtime.InteropServices.Marshal.IsComObject(excelRange))
                             System.Runtime.InteropServices.Marshal.ReleaseComObject(excelRange);
                         excelRange = null;
-                        MessageBox.Show("数据已经成功导出到：" + fileDialog.FileName.ToString()
+                        MessageBox.Show("数据已经成功导出到：" + fileDialog.FileName
                                       , "导出完成", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     }
                     finally
